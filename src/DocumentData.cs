@@ -1,9 +1,7 @@
 using System;
 using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.Interop;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
-using Autodesk.AutoCAD.Interop.Common;
 using Autodesk.AutoCAD.Windows;
 using Autodesk.AutoCAD.Internal;
 

@@ -402,7 +402,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             }
 
             // Is the error fatal or not   
-            if (errObject.Severity == ErrorHandlingSeverity.Fatal)
+            if (errObject.Severity == ErrorType.Fatal)
             {
                 // We can't do anything about fatal errors here   
                 // Let the next handler deal with it   
