@@ -47,6 +47,14 @@ namespace AcMr.Tests
             Plugin.Initialize();
         }
 
+        /// <summary>Unloads the plug-in and loads it again, as at the host's next start.</summary>
+        protected void Restart()
+        {
+            Plugin.Terminate();
+            s_instance.SetValue(null, null);
+            Start();
+        }
+
         protected static RecorderServices Services
         {
             get { return (RecorderServices)RecorderServices.Instance(); }
