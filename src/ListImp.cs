@@ -10,9 +10,10 @@ namespace Autodesk.AutoCAD.MacroRecorder
     /// every item that comes and goes: Add inserts at the end and Clear removes one by one.
     /// </summary>
     [Serializable]
-    public class ListImp<T> : IList<T>, ISerializable
+    public class ListImp<T> : IList<T>, ISerializable, IDeserializationCallback
     {
         List<T> m_items = new List<T>();
+        T[] m_loadedItems;
 
         public ListImp()
         {
@@ -20,7 +21,16 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
         protected ListImp(SerializationInfo info, StreamingContext context)
         {
-            m_items.AddRange((T[])info.GetValue("m_items", typeof(T[])));
+            m_loadedItems = (T[])info.GetValue("m_items", typeof(T[]));
+        }
+
+        /// <summary>
+        /// The items of a loaded list are only complete once the whole stream is read.
+        /// </summary>
+        void IDeserializationCallback.OnDeserialization(object sender)
+        {
+            m_items.AddRange(m_loadedItems);
+            m_loadedItems = null;
         }
 
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
