@@ -47,25 +47,22 @@ namespace Autodesk.AutoCAD.MacroRecorder
             return PeekEventStatus.Unchanged;
         }
 
-        protected void FireRecordStart(INode node)
+        protected void FireRecordStart(RecordEventArgs ea)
         {
-            Fire(RecordStart, node);
+            if (RecordStart != null)
+                RecordStart(this, ea);
         }
 
-        protected void FireRecordItem(INode node)
+        protected void FireRecordItem(RecordEventArgs ea)
         {
-            Fire(RecordItem, node);
+            if (RecordItem != null)
+                RecordItem(this, ea);
         }
 
-        protected void FireRecordEnd(INode node)
+        protected void FireRecordEnd(RecordEventArgs ea)
         {
-            Fire(RecordEnd, node);
-        }
-
-        void Fire(RecordEventHandler handler, INode node)
-        {
-            if (handler != null)
-                handler(this, new RecordEventArgs { Node = node });
+            if (RecordEnd != null)
+                RecordEnd(this, ea);
         }
     }
 
@@ -87,7 +84,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         void monitor_GetInputEnded(object sender, GetInputEventArgs ea)
         {
             if (ea.Kind == InputKind.Color)
-                FireRecordItem(new GetColorNode(m_monitor, ea));
+                FireRecordItem(new RecordEventArgs { Node = new GetColorNode(m_monitor, ea) });
         }
 
         void monitor_SelectOperationEnded(object sender, SelectOperationEventArgs ea)
@@ -97,7 +94,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             {
                 node.AddChild(new SelectObjectsPointNode(m_monitor, pt));
             }
-            FireRecordItem(node);
+            FireRecordItem(new RecordEventArgs { Node = node });
         }
     }
 
@@ -117,9 +114,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
             if (Application.DocumentManager.MdiActiveDocument != Document)
                 return;
             if (e.Entity is MText)
-                FireRecordItem(new InPlaceEditMTextNode(e));
+                FireRecordItem(new RecordEventArgs { Node = new InPlaceEditMTextNode(e) });
             else if (e.Entity is DBText)
-                FireRecordItem(new InPlaceEditTextNode(e));
+                FireRecordItem(new RecordEventArgs { Node = new InPlaceEditTextNode(e) });
         }
     }
 

@@ -21,6 +21,17 @@ namespace AcMr.Tests
             OnPeek(events);
             return PeekEventStatus.Unchanged;
         }
+
+        public void Record(RecordEventType type, INode node, bool remove)
+        {
+            RecordEventArgs ea = new RecordEventArgs { Node = node, RemoveNode = remove };
+            if (type == RecordEventType.EventStart)
+                FireRecordStart(ea);
+            else if (type == RecordEventType.EventItem)
+                FireRecordItem(ea);
+            else
+                FireRecordEnd(ea);
+        }
     }
 
     public class DrawingTests : HostTest

@@ -59,5 +59,28 @@ namespace AcMr.Tests
             Assert.Equal(2, macro.Children[1].Children.OfType<SelectObjectsPointNode>().Count());
             Assert.Same(macro.Children[1], macro.Children[1].Children[0].Parent);
         }
+
+        [Fact]
+        public void RecordStartOpensALevelUntilItsEndAndAnItemCanBeTakenOut()
+        {
+            Services.EventSourceTypes.Add(typeof(PeekingSource));
+            PeekingSource source = ((EventSourceManager)Data(Doc).EventSourceManager).OfType<PeekingSource>().Single();
+            Recorder recorder = (Recorder)Data(Doc).MacroRecorder;
+            recorder.StartRecording();
+            MacroNode macro = (MacroNode)recorder.Proxy.Macro;
+            INode outer = new ProbeNode("outer", InvokeStatus.OK), inner = new ProbeNode("inner", InvokeStatus.OK);
+            INode dropped = new ProbeNode("dropped", InvokeStatus.OK), after = new ProbeNode("after", InvokeStatus.OK);
+
+            source.Record(RecordEventType.EventStart, outer, false);
+            source.Record(RecordEventType.EventItem, inner, false);
+            source.Record(RecordEventType.EventItem, dropped, false);
+            source.Record(RecordEventType.EventItem, dropped, true);
+            source.Record(RecordEventType.EventEnd, outer, false);
+            source.Record(RecordEventType.EventItem, after, false);
+
+            Assert.Equal(new[] { outer, after }, macro.Children);
+            Assert.Equal(new[] { inner }, outer.Children);
+            Assert.Null(dropped.Parent);
+        }
     }
 }
