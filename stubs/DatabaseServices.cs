@@ -23,7 +23,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal ObjectId(DBObject obj) { m_object = obj; }
 
-        public bool IsNull { get { return m_object == null; } }
         public DBObject GetObject(OpenMode mode) { return m_object; }
     }
 

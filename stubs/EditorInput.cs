@@ -59,7 +59,6 @@ namespace Autodesk.AutoCAD.EditorInput
         internal SelectionSet(ObjectId[] ids) { m_ids = ids; }
 
         public int Count { get { return m_ids.Length; } }
-        public ObjectId[] GetObjectIds() { return (ObjectId[])m_ids.Clone(); }
     }
 
     public class PromptSelectionResult
