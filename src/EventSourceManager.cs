@@ -196,7 +196,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
             // Unhooks only when the last external handler of any kind is gone, since
             // HasExternalHandlers counts all three events.
-            if ((true == bHasExternalHandlersBefore) && (null == handlers))
+            if ((true == bHasExternalHandlersBefore) && (false == HasExternalHandlers))
             {
                 SetupInternalHandlers(false);
             }

@@ -119,7 +119,8 @@ namespace AcMr.Tests
 
             List<string> received = new List<string>();
             sources.RecordItem += (s, e) => received.Add("item " + s.GetType().Name);
-            sources.RecordStart += (s, e) => received.Add("start " + s.GetType().Name);
+            RecordEventHandler started = (s, e) => received.Add("start " + s.GetType().Name);
+            sources.RecordStart += started;
             GiveColor(Doc);
             Assert.Equal(RecordEventType.EventItem, Assert.Single(peeked));
             Assert.Equal(new[] { "item CommandLineEventSource" }, received);
@@ -131,6 +132,11 @@ namespace AcMr.Tests
             PeekingSource.OnPeek = events => events.Add(new EventData(events[0].Sender, events[0].Args, RecordEventType.EventStart));
             GiveColor(Doc);
             Assert.Equal(new[] { "item CommandLineEventSource", "item CommandLineEventSource", "start CommandLineEventSource" }, received);
+
+            sources.RecordStart -= started;
+            GiveColor(Doc);
+            Assert.Equal("item CommandLineEventSource", received[3]);
+            Assert.Equal(4, received.Count);
         }
 
         [Fact]

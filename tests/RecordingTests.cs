@@ -51,6 +51,7 @@ namespace AcMr.Tests
             Assert.Equal(new[] { "recording True", "recording False", "recent Added Macro1", "macros Added Macro1" }, events);
             Assert.Equal(MacroProxy.StatusFlag.eLoaded, proxy.Status);
             Assert.True(Macros.HasMacro("Macro1"));
+            Assert.True(Autodesk.AutoCAD.Internal.Utils.ExecuteCommand("Macro1"));
             INode macro;
             using (FileStream file = File.OpenRead(MacroFile("Macro1")))
                 macro = BaseNode.Load(file);
