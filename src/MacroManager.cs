@@ -164,7 +164,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
         void PlayMacro(string name)
         {
-            MacroProxy proxy = m_macros[name];
+            MacroProxy proxy = this[name];
             if (!proxy.Load())
                 return;
 
