@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Win32;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.Runtime;
@@ -104,7 +103,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         {
             using (MemoryStream stream = new MemoryStream())
             {
-                new BinaryFormatter().Serialize(stream, macro);
+                ((MacroNode)macro).Save(stream);
                 stream.Position = 0;
                 return BaseNode.Load(stream) as IMacroNode;
             }

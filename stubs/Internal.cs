@@ -24,8 +24,8 @@ namespace Autodesk.AutoCAD.Internal
 
         public static List<string> GetLastCommandLines(int lastLines, bool ignoreNull)
         {
-            IEnumerable<string> lines = Application.CommandLineHistory.Where(l => !ignoreNull || l.Length > 0);
-            return lines.Skip(Math.Max(0, lines.Count() - lastLines)).ToList();
+            List<string> lines = Application.CommandLineHistory.Where(l => !ignoreNull || l.Length > 0).ToList();
+            return lines.Skip(Math.Max(0, lines.Count - lastLines)).ToList();
         }
 
         public static void AddCommand(string cmdGroupName, string cmdGlobalName, string cmdLocalName, CommandFlags cmdFlags, CommandCallback func)
