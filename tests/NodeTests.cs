@@ -92,12 +92,16 @@ namespace AcMr.Tests
             };
         }
 
-        static SelectObjectsModeNode Selection(SelectOperationEventArgs ea)
+        /// <summary>The step that the drawing's command-line source makes of a host selection.</summary>
+        SelectObjectsModeNode Selection(SelectOperationEventArgs ea)
         {
-            SelectObjectsModeNode node = new SelectObjectsModeNode(null, ea);
-            foreach (Point3d pt in ea.Points)
-                node.AddChild(new SelectObjectsPointNode(null, pt));
-            return node;
+            INode node = null;
+            RecordEventHandler take = delegate (object sender, RecordEventArgs e) { node = e.Node; };
+            IEventSourceManager sources = Data(Doc).EventSourceManager;
+            sources.RecordItem += take;
+            CommandLineMonitorServices.Instance().GetCommandLineMonitor(Doc).FireSelectOperationEnded(ea);
+            sources.RecordItem -= take;
+            return (SelectObjectsModeNode)node;
         }
 
         static IEnumerable<Entity> CurrentSpace(Document doc)
