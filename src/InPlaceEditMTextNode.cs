@@ -71,6 +71,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 m_columnFlowReversed = mtext.ColumnFlowReversed;
                 m_columnGutterWidth = mtext.ColumnGutterWidth;
                 m_columnWidth = mtext.ColumnWidth;
+                m_columnAutoHeight = mtext.ColumnAutoHeight;
                 m_height = mtext.Height;
             }
             m_backgroundFill = mtext.BackgroundFill;
@@ -168,6 +169,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                                 newMText.ColumnFlowReversed = m_columnFlowReversed;
                                 newMText.ColumnGutterWidth = m_columnGutterWidth;
                                 newMText.ColumnWidth = m_columnWidth;
+                                newMText.ColumnAutoHeight = m_columnAutoHeight;
                                 newMText.Height = m_height;
                             }
                             if (m_backgroundFill)

@@ -171,7 +171,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
                 if (MacroNameStatus.OK != Manager.ValidateMacroName(value))
                 {
-                    throw new System.ArgumentException("Name", "Invalid Macro Name.");
+                    throw new System.ArgumentException("Invalid Macro Name.", "Name");
                 }
 
                 string directory = Path.GetDirectoryName(m_file.FullName);
@@ -203,9 +203,9 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
         public static string GetBaseName(FileInfo info)
         {
-            // The name is cut at the first dot, so "a.b.ext" gives "a"; a file name with no dot
-            // makes Substring throw because IndexOf returns -1.
-            return info.Name.Substring(0, info.Name.IndexOf('.')); ;
+            // The name is cut at the last dot, so "a.b.ext" gives "a.b"; a file name with no dot
+            // makes Substring throw because LastIndexOf returns -1.
+            return info.Name.Substring(0, info.Name.LastIndexOf('.')); ;
         }
 
         public IMacroNode Macro
@@ -435,6 +435,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 catch(System.Runtime.Serialization.SerializationException ex)
                 {
                     DebugUtil.Assert(false, ex.Message);
+                    stream.Close();
                     DeleteFile(fileName, false);
                     return false;
                 }
@@ -541,12 +542,12 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 
                 INode rootNode = BaseNode.Load(stream);
-                // A root of another type still counts as loaded, with a null macro.
+                // A root of another type is not loaded, and the macro stays null.
                 if (DebugUtil.Verify(rootNode is MacroNode))
                 {
                     m_macroNode = rootNode as IMacroNode;
+                    bRet = true;
                 }
-                bRet = true;
             }
             catch (global::System.UnauthorizedAccessException e)
             {

@@ -80,7 +80,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             foreach (ExplicitStateDisabler eSD in m_disablers)
             {
                 // Identifiers should be unique, unless we've screwed up elsewhere
-                if (String.Compare(eSD.Identifier, d.Identifier) == 0)
+                if (String.Compare(eSD.Identifier, d.Identifier, true) == 0)
                 {
                     foundSuspender = eSD;
                     break;

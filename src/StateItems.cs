@@ -61,7 +61,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             foreach (IStateItem si in this)
             {
                 // Skip items that are overriden/suspended   
-                if ((m_stack != null) && !m_stack.IsSuspended(si))
+                if ((m_stack == null) || !m_stack.IsSuspended(si))
                 {                
                     // Base call does stack testing   
                     // We can only reach .SetAs through this type, so we don't have   
@@ -140,10 +140,10 @@ namespace Autodesk.AutoCAD.MacroRecorder
         /// </summary>
         public override bool HasChanged(StateFlag s1, StateFlag s2)
         {
-            // Equal flags report a change, unlike the two-null case below, which reports none.
+            // A state compared with itself has not changed.
             if (s1.Equals(s2))
             {
-                return true;
+                return false;
             }
 
             // Get the values at each state flag - by default false   

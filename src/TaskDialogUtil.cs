@@ -314,8 +314,14 @@ namespace Autodesk.AutoCAD.MacroRecorder
         /// <returns></returns>
         public InconsistencyChoice Inconsistency(bool showDialog, List<string> nameList)
         {
-            // Unlike most methods here, this one ignores showDialog and CheckShowDialog and always
-            // shows the dialog.
+            //
+            // If no dialog should be shown, just return default "UseCurrentSettings"
+            //
+            if (!CheckShowDialog(showDialog))
+            {
+                return InconsistencyChoice.UseCurrentSettings;
+            }
+
             var taskDialog = TaskDialog.CreateFromFile(AcadTaskDialogs.Source(), AcadTaskDialogs.ActionRecorderInconsistency, null);
             //
             // Add related system variables name to the description

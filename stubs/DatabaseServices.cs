@@ -159,6 +159,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool ColumnFlowReversed { get; set; }
         public double ColumnGutterWidth { get; set; }
         public double ColumnWidth { get; set; }
+        public bool ColumnAutoHeight { get; set; } = true;
         public bool BackgroundFill { get; set; }
         public bool UseBackgroundColor { get; set; }
         public double BackgroundScaleFactor { get; set; }

@@ -56,11 +56,14 @@ namespace AcMr.Tests
 
             Util.NoObjectsSelected(true);
             Assert.Equal("NoObjectsSelected", Shown());
-            Util.Inconsistency(false, new List<string>());
-            Assert.Equal("Inconsistency", Shown());
+            Assert.Equal(Dialogs.InconsistencyChoice.UseCurrentSettings, Util.Inconsistency(true, new List<string>()));
+            Assert.Equal("none", Shown());
             Util.PlaybackComplete(true);
             Assert.Equal("none", Shown());
             Assert.Equal("Macro playback complete.", Lines[4]);
+            Application.SetSystemVariable("EXPERT", 0);
+            Util.Inconsistency(false, new List<string>());
+            Assert.Equal("none", Shown());
         }
 
         [Fact]

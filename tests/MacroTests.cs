@@ -105,8 +105,14 @@ namespace AcMr.Tests
             Assert.False(Utils.ExecuteCommand("Kept"));
         }
 
+        /// <summary>A step that is not marked serializable, so writing it fails.</summary>
+        class UnsavableNode : ProbeNode
+        {
+            public UnsavableNode() : base("x", InvokeStatus.OK) { }
+        }
+
         [Fact]
-        public void SavingRefusesAnExistingFileAMissingFolderAndAReadOnlyFile()
+        public void SavingRefusesAnExistingFileAMissingFolderAReadOnlyFileAndAStepThatCannotBeWritten()
         {
             MacroProxy proxy = SavedMacro("Taken");
             Assert.False(proxy.Save(SaveMacroFlag.Create));
@@ -128,6 +134,13 @@ namespace AcMr.Tests
             File.SetAttributes(locked.PathName, FileAttributes.Normal);
             Assert.False(locked.Save(SaveMacroFlag.Edit));
             Assert.Null(Shown());
+
+            MacroProxy half = new MacroProxy(new MacroNode(), false);
+            half.Macro.AddChild(new UnsavableNode());
+            half.PathName = MacroFile("Half");
+            Assert.False(half.Save(SaveMacroFlag.Create));
+            Assert.False(File.Exists(half.PathName));
+            Assert.False(half.ReadOnly);
         }
 
         [Fact]

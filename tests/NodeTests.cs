@@ -87,7 +87,7 @@ namespace AcMr.Tests
                 LineSpaceDistance = 4, LineSpacingFactor = 1.5, LineSpacingStyle = LineSpacingStyle.Exactly,
                 FlowDirection = FlowDirection.TopToBottom, Annotative = AnnotativeStates.True,
                 ColumnType = ColumnType.StaticColumns, ColumnCount = 3, ColumnFlowReversed = true, ColumnGutterWidth = 2,
-                ColumnWidth = 12, Height = 30, BackgroundFill = true, UseBackgroundColor = true, BackgroundScaleFactor = 1.25,
+                ColumnWidth = 12, ColumnAutoHeight = false, Height = 30, BackgroundFill = true, UseBackgroundColor = true, BackgroundScaleFactor = 1.25,
                 BackgroundFillColor = Color.FromColorIndex(ColorMethod.ByAci, 5),
             };
         }
@@ -220,7 +220,7 @@ namespace AcMr.Tests
             Assert.Equal("A %<\\AcVar Date>%", made.getMTextWithFieldCodes());
             foreach (string property in new[] { "Location", "TextHeight", "Rotation", "TextStyleName", "Width", "Attachment",
                 "LineSpaceDistance", "LineSpacingFactor", "LineSpacingStyle", "FlowDirection", "Annotative", "ColumnType",
-                "ColumnCount", "ColumnFlowReversed", "ColumnGutterWidth", "ColumnWidth", "Height", "BackgroundFill",
+                "ColumnCount", "ColumnFlowReversed", "ColumnGutterWidth", "ColumnWidth", "ColumnAutoHeight", "Height", "BackgroundFill",
                 "UseBackgroundColor", "BackgroundScaleFactor", "BackgroundFillColor" })
             {
                 System.Reflection.PropertyInfo info = typeof(MText).GetProperty(property);

@@ -48,7 +48,7 @@ namespace AcMr.Tests
         }
 
         [Fact]
-        public void StateSetsOnlyItemsThatAreNotSuspendedAndOnlyOnAStack()
+        public void StateSetsOnlyItemsThatAreNotSuspended()
         {
             SysvarState expert = new SysvarState("EXPERT");
             State state = new State { expert, new ViewState() };
@@ -59,7 +59,9 @@ namespace AcMr.Tests
             SetView(0, 10);
 
             state.SetAs(StateFlag.Recording);
-            Assert.Equal("0 0/10 False", Current());
+            Assert.Equal("1 3/8 False", Current());
+            Application.SetSystemVariable("EXPERT", 0);
+            SetView(0, 10);
 
             StatesStack stack = new StatesStack();
             stack.Push(state);
@@ -145,7 +147,7 @@ namespace AcMr.Tests
             Version host = Application.Version;
             VersionState version = new VersionState();
             Assert.False(version.HasChanged(StateFlag.Recording, StateFlag.Playback));
-            Assert.True(version.HasChanged(StateFlag.Playback, StateFlag.Playback));
+            Assert.False(version.HasChanged(StateFlag.Playback, StateFlag.Playback));
             Application.Version = new Version(18, 1);
             version.GetAt(StateFlag.Recording);
             Assert.True(version.HasChanged(StateFlag.Recording, StateFlag.Playback));
