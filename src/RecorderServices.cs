@@ -5,7 +5,6 @@ using Acad = Autodesk.AutoCAD.ApplicationServices.Application;
 using AcAp = Autodesk.AutoCAD.ApplicationServices;
 using Ar = Autodesk.AutoCAD.Runtime;
 using Ai = Autodesk.AutoCAD.Internal;
-using System.Collections.Generic;
 
 namespace Autodesk.AutoCAD.MacroRecorder
 {

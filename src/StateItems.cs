@@ -9,7 +9,6 @@ using Acap = Autodesk.AutoCAD.ApplicationServices.Application;
 using Autodesk.AutoCAD.Runtime;
 using System.Xml.Serialization;
 using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.Geometry;
 
 
 namespace Autodesk.AutoCAD.MacroRecorder

@@ -7,9 +7,6 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.Windows;
 using System.Windows;
 using System.Windows.Interop;
-using MW = System.Windows;
-using MI = System.Windows.Interop;
-using MM = System.Windows.Media;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace Autodesk.AutoCAD.MacroRecorder
