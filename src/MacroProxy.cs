@@ -205,7 +205,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         {
             // The name is cut at the last dot, so "a.b.ext" gives "a.b"; a file name with no dot
             // makes Substring throw because LastIndexOf returns -1.
-            return info.Name.Substring(0, info.Name.LastIndexOf('.')); ;
+            return info.Name.Substring(0, info.Name.LastIndexOf('.'));
         }
 
         public IMacroNode Macro
@@ -347,8 +347,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                     return false;
                 }
 
-                if ((int)FileAttributes.ReadOnly
-                    == ((int)FileAttributes.ReadOnly & (int)info.Attributes))
+                if (FileAttributes.ReadOnly == (info.Attributes & FileAttributes.ReadOnly))
                 {
                     if (saveFlag == SaveMacroFlag.Edit)
                     {
@@ -549,23 +548,23 @@ namespace Autodesk.AutoCAD.MacroRecorder
                     bRet = true;
                 }
             }
-            catch (global::System.UnauthorizedAccessException e)
+            catch (UnauthorizedAccessException e)
             {
                 exception = e;
             }
-            catch (global::System.Security.SecurityException e)
+            catch (System.Security.SecurityException e)
             {
                 exception = e;
             }
-            catch (global::System.IO.IOException e)
+            catch (IOException e)
             {
                 exception = e;
             }
-            catch (global::System.Runtime.Serialization.SerializationException e)
+            catch (System.Runtime.Serialization.SerializationException e)
             {
                 exception = e;
             }
-            catch (global::System.Reflection.TargetInvocationException e) //due to reflection in the loading code
+            catch (System.Reflection.TargetInvocationException e) //due to reflection in the loading code
             {
                 exception = e;
             }
@@ -584,13 +583,13 @@ namespace Autodesk.AutoCAD.MacroRecorder
                         bool showNonCriticalErrors = !RecorderServices.Instance().TaskDialogUtilities.DuringWPFLayoutUpdating;
                         if (exception is System.Runtime.Serialization.SerializationException)
                         {
-                            Autodesk.AutoCAD.MacroRecorder.RecorderServices.Instance().TaskDialogUtilities
-                                .Error(showNonCriticalErrors, Autodesk.AutoCAD.MacroRecorder.LocalResources.MACRO_UNREADABLE);
+                            RecorderServices.Instance().TaskDialogUtilities
+                                .Error(showNonCriticalErrors, LocalResources.MACRO_UNREADABLE);
                         }
                         else if (exception is FileNotFoundException)
                         {
-                            Autodesk.AutoCAD.MacroRecorder.RecorderServices.Instance().TaskDialogUtilities
-                                .Error(showNonCriticalErrors, Autodesk.AutoCAD.MacroRecorder.LocalResources.MACRO_UNREADABLE);
+                            RecorderServices.Instance().TaskDialogUtilities
+                                .Error(showNonCriticalErrors, LocalResources.MACRO_UNREADABLE);
                         }
                         else if (showNonCriticalErrors)
                         {
