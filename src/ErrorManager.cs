@@ -13,7 +13,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         protected string m_sDescription;
         protected bool m_bShowCmdLineHistory = true;
         protected string m_sMacroName = "CURRENT_MACRO";
-        protected InvokeStatus m_bReturnStatus = InvokeStatus.Cancel;
+        protected InvokeStatus m_returnStatus = InvokeStatus.Cancel;
 
         /// <summary>
         /// Only UserCorrectable lets the user fix the error and only Skippable lets the user skip
@@ -57,7 +57,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
                 if (result == TaskDialogUtil.PlaybackErrorChoice.ContinuePlayback)
                 {
-                    m_bReturnStatus = InvokeStatus.Continue;
+                    m_returnStatus = InvokeStatus.Continue;
                 }
             }
 
@@ -70,20 +70,20 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 switch (nos_choice)
                 {
                     case TaskDialogUtil.NoObjectsSelectedChoice.SelectAndContinue :
-                        m_bReturnStatus = InvokeStatus.Interact;
+                        m_returnStatus = InvokeStatus.Interact;
                         break;
                     case TaskDialogUtil.NoObjectsSelectedChoice.ContinueWithoutSelect :
-                        m_bReturnStatus = InvokeStatus.Continue;
+                        m_returnStatus = InvokeStatus.Continue;
                         break;
                     case TaskDialogUtil.NoObjectsSelectedChoice.StopPlayback :
                     // An unknown choice is treated like stopping playback.
                     default :
-                        m_bReturnStatus = InvokeStatus.Cancel;
+                        m_returnStatus = InvokeStatus.Cancel;
                         break;
                 }
             }
 
-            return m_bReturnStatus;
+            return m_returnStatus;
         }
 
         public bool BatchMacroProcessing
@@ -125,11 +125,11 @@ namespace Autodesk.AutoCAD.MacroRecorder
         {
             get
             {
-                return m_bReturnStatus;
+                return m_returnStatus;
             }
             set
             {
-                m_bReturnStatus = value;
+                m_returnStatus = value;
             }
         }
 

@@ -18,6 +18,6 @@ namespace Autodesk.AutoCAD.MacroRecorder
         internal const string NAME_OVERWRITE_MSG = "Replace it? [Yes/No] <No>: ";
         internal const string NAME_CONFLICT_COMMAND_MSG = "The name is already the name of a command.";
         internal const string INVALID_CHAR_MSG = "A macro name holds only letters, digits, - and _.";
-        internal const string NAME_TOO_LONG_MG = "The macro name is too long.";
+        internal const string NAME_TOO_LONG_MSG = "The macro name is too long.";
     }
 }

@@ -30,7 +30,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         public event CurrentDocumentChangedEventHandler CurrentDocumentChanged;
 
         /// <summary>
-        /// NodModified event
+        /// NodeModified event
         /// </summary>        
         public event NodeModifiedEventHandler NodeModified;
 
@@ -50,7 +50,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         public event EventSourceChangedEventHandler EventSourceRemoved;
 
         /// <summary>
-        /// RecorderflagsChanged event
+        /// RecorderFlagsChanged event
         /// </summary>
         public event RecorderFlagsChangedEventHandler RecorderFlagsChanged;
         #endregion

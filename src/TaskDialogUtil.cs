@@ -184,7 +184,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             // Show the dialog, flagging that a task dialog is being displayed
             // and restoring the previous flag afterwards.
             //
-            bool bTemp = IsDisplayMacroTaskDialog;
+            bool bWasDisplaying = IsDisplayMacroTaskDialog;
             // The previous value is saved and restored instead of reset to false, so nested Show
             // calls keep the outer flag set.
             IsDisplayMacroTaskDialog = true;
@@ -196,7 +196,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
             }
             finally
             {
-                IsDisplayMacroTaskDialog = bTemp;
+                IsDisplayMacroTaskDialog = bWasDisplaying;
             }
         }
 
@@ -459,7 +459,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
                 }
                 else if (status == MacroNameStatus.NameTooLong)
                 {
-                    WriteMessage(LocalResources.NAME_TOO_LONG_MG + "\n");
+                    WriteMessage(LocalResources.NAME_TOO_LONG_MSG + "\n");
                 }
                 else
                 {
